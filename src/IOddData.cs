@@ -1,6 +1,6 @@
 namespace Aquarel_plus
 {
-    public enum Phases { A=0, B, C};
+    public enum Phases { A=0, B, C, other};
     public enum CurrentAssignment { I1 = 0, I2, I3, I1inv, I2inv, I3inv};
     /// <summary>
     /// The buckets run from the shortest to the longest duration, with Duration_invalid last, so an

@@ -314,7 +314,7 @@ namespace Aquarel_plus.Documents
 
                         foreach (var keypair in interVEs)
                         {
-                            if (keypair.Key < evtDate || keypair.Value > evtDateMax)
+                            if (keypair.Key < evtDate && keypair.Value > evtDateMax)
                             {
                                 fd.ContainsInterruption = true;
                                 break;

@@ -6,9 +6,9 @@ using System.Security.Cryptography;
 using System.IO;
 using System.Windows;
 using Aquarel_plus;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
 
 namespace Aquarel_plus.Documents
 {

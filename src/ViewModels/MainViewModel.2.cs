@@ -5,25 +5,26 @@ using System.Windows;
 
 using Aquarel_plus.Documents;
 
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.DocumentObjectModel.Shapes.Charts;
-using MigraDoc.Rendering;
-using PdfSharp.Pdf;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel.Shapes.Charts;
+using MigraDocCore.Rendering;
+using PdfSharpCore.Pdf;
 
 using System.Linq;
 using System.Windows.Controls;
-using MigraDoc.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Shapes;
 
-using Color = MigraDoc.DocumentObjectModel.Color;
-using Colors = MigraDoc.DocumentObjectModel.Colors;
+using Color = MigraDocCore.DocumentObjectModel.Color;
+using Colors = MigraDocCore.DocumentObjectModel.Colors;
 using Math = System.Math;
-using TextAnchor = MigraDoc.DocumentObjectModel.Shapes.TextAnchor;
-using VerticalAlignment = MigraDoc.DocumentObjectModel.Tables.VerticalAlignment;
+using VerticalAlignment = MigraDocCore.DocumentObjectModel.Tables.VerticalAlignment;
 
 namespace Aquarel_plus.ViewModels
 {
-    public class MainViewModel : ViewModelBase
+    using MigraDoc = MigraDocCore;
+
+    public partial class MainViewModel : ViewModelBase
     {
         public DataDoc Data { get; set; }
         public StandardDoc Standard { get; set; }
@@ -103,9 +104,9 @@ namespace Aquarel_plus.ViewModels
             if (startIndex != -1 && endIndex != -1)
             {
                 int labelStep = Math.Max(1, count / 5);
-                // endIndex is excluded, so this plots count - 1 points, while each threshold
-                // series below holds count points.
-                for (int i = startIndex; i < endIndex; i++)
+                // Both ends are included, so this plots count points, as many as each threshold
+                // series below.
+                for (int i = startIndex; i <= endIndex; i++)
                 {
                     // Samples are stored in millihertz, so dividing by 1000 gives hertz.
                     series.Add((double)Data.Frequencies[i].Value / 1000);
@@ -160,7 +161,7 @@ namespace Aquarel_plus.ViewModels
             double[] val = new double[100];
             if (startIndex != -1 && endIndex != -1)
             {
-                for (int i = startIndex; i < endIndex; i++)
+                for (int i = startIndex; i <= endIndex; i++)
                 {
                     ushort f = Data.Frequencies[i].Value;
                     // f / 1000 is integer division down to whole hertz, so only samples whose
@@ -177,8 +178,7 @@ namespace Aquarel_plus.ViewModels
                 for (int i = 0; i < 100; i++)
                 {
                     // Dividing by count turns the tallies into fractions of the window, which the
-                    // axis shows as a percentage. Since endIndex is excluded above, the bins can
-                    // sum to slightly under 1.
+                    // axis shows as a percentage.
                     val[i] /= count;
                 }
             }
@@ -224,8 +224,13 @@ namespace Aquarel_plus.ViewModels
                     {
                         // Dip slot = depth row × 15 + duration column × 3 + (phase - 1). Example:
                         // depth nibble 3, duration column 2, phase 2 gives 15 + 6 + 1 = 22.
+                        int duration = (int)Utils.DurationEnumFromTime(item.Duration, Standard);
+                        // The table has five duration columns: a longer event has none and is
+                        // left out.
+                        if (duration >= 5)
+                            continue;
                         i = (item.Type >> 4) - 1;
-                        i += (int)Utils.DurationEnumFromTime(item.Duration, Standard) * 3;
+                        i += duration * 3;
                         i += ((item.Type & 0xF) - 0x2) * 15;
                         v[i] += 1;
                     }
@@ -233,8 +238,13 @@ namespace Aquarel_plus.ViewModels
                     {
                         // Swell slot = level row × 9 + duration column × 3 + (phase - 1). Swell
                         // durations use a separate, three-column duration scale.
+                        int duration = (int)Utils.DurationEnumFromTimeSurge(item.Duration, Standard);
+                        // The table has three duration columns: a longer event has none and is
+                        // left out.
+                        if (duration >= 3)
+                            continue;
                         i = (item.Type >> 4) - 1;
-                        i += (int)Utils.DurationEnumFromTimeSurge(item.Duration, Standard) * 3;
+                        i += duration * 3;
                         i += (item.Type & 0xF) * 9;
                         s[i] += 1;
                     }

@@ -1,9 +1,10 @@
 using Microsoft.Win32;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Shapes.Charts;
-using MigraDoc.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Shapes.Charts;
+using MigraDocCore.DocumentObjectModel.Tables;
 using Aquarel_plus.Documents;
+using Aquarel_plus.Pages;
 using DordaLio.Utils;
 using System;
 using System.Collections.Generic;
@@ -15,7 +16,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using VerticalAlignment = MigraDoc.DocumentObjectModel.Tables.VerticalAlignment;
+using VerticalAlignment = MigraDocCore.DocumentObjectModel.Tables.VerticalAlignment;
 
 namespace Aquarel_plus.ViewModels
 {
@@ -386,8 +387,8 @@ namespace Aquarel_plus.ViewModels
             for (int i = 0; i < Utils.PhasesEnumLength; i++)
             {
                 ParamData.SelectedPhaseValues[i] = new bool[Utils.FrameInfoGraphEnumLength];
-                // By default only the Flicker measurement is selected, on every phase.
-                ParamData.SelectedPhaseValues[i][(int)FrameInfoGraph.Flicker] = true;
+                // By default only the average voltage is selected, on every phase.
+                ParamData.SelectedPhaseValues[i][(int)FrameInfoGraph.AvgVoltage] = true;
             }
         }
 
@@ -822,7 +823,7 @@ namespace Aquarel_plus.ViewModels
 
                 if (di != -1 && df != -1)
                 {
-                    for (int i = di; i < df; i++)
+                    for (int i = di; i <= df; i++)
                     {
                         // DeseqInv is divided by 100 to give a percentage, so a value of 150 plots
                         // as 1.5%.
@@ -886,7 +887,7 @@ namespace Aquarel_plus.ViewModels
 
             if (di != -1 && df != -1)
             {
-                for (int i = di; i < df; i++)
+                for (int i = di; i <= df; i++)
                 {
                     FrameDoc frame = frames[i];
                     // Values of 500 or more, meaning 5% or more, fall outside the histogram and

@@ -1,5 +1,6 @@
 using Aquarel_plus;
 using Aquarel_plus.Documents;
+using Aquarel_plus.Pages;
 using LiveCharts;
 using LiveCharts.Configurations;
 using LiveCharts.Geared;
@@ -198,13 +199,13 @@ namespace Aquarel_plus.ViewModels
                                 if (ParamGraph.TypeList[index] == (int)Phases.other)
                                 {
                                     ScrapObjectList.Add(new KeyValuePair<DateTime, double>(documents.ElementAt(i).Date,
-                                        documents.ElementAt(i).OtherValues.GetInfoGraph((OtherInfoGraph)ParamGraph.ValueList[index])));
+                                        (double)documents.ElementAt(i).OtherValues.GetInfoGraph((OtherInfoGraph)ParamGraph.ValueList[index])));
                                 }
                                 else
                                 {
                                     PhaseFrameDoc phaseInfo = documents.ElementAt(i).GetPhase((Phases)ParamGraph.TypeList[index]);
                                     ScrapObjectList.Add(new KeyValuePair<DateTime, double>(documents.ElementAt(i).Date,
-                                        phaseInfo.GetInfoGraph((FrameInfoGraph)ParamGraph.ValueList[index])));
+                                        (double)phaseInfo.GetInfoGraph((FrameInfoGraph)ParamGraph.ValueList[index])));
                                 }
                             }
 
@@ -278,12 +279,12 @@ namespace Aquarel_plus.ViewModels
                             valuesThreshold4.Add(new KeyValuePair<DateTime, double>(lastDateTime, ratio2));
                         }
 
-                        // The THD limit is shown if any active slot selects ratio_harmo, and it
+                        // The THD limit is shown if any active slot selects THDVoltage, and it
                         // uses that value's axis.
                         bool ratioCurve = false;
                         for (int i = 0; i < 10; i++)
                         {
-                            if (ParamGraph.ValueList[i] == (int)FrameInfoGraph.ratio_harmo && ParamGraph.ActiveList[i])
+                            if (ParamGraph.ValueList[i] == (int)FrameInfoGraph.THDVoltage && ParamGraph.ActiveList[i])
                             {
                                 ratioCurve = true;
                             }
@@ -295,7 +296,7 @@ namespace Aquarel_plus.ViewModels
                             serieThreshold1.Visibility = Visibility.Visible;
                             serieThreshold1.Title = "Seuil THD";
                             serieThreshold1.Values.Clear();
-                            serieThreshold1.ScalesYAt = FrameAxisIdxList[(int)FrameInfoGraph.ratio_harmo];
+                            serieThreshold1.ScalesYAt = FrameAxisIdxList[(int)FrameInfoGraph.THDVoltage];
                             serieThreshold1.StrokeDashArray = new DoubleCollection() { 2 };
                             var valuesThreshold1 = serieThreshold1.Values as GearedValues<KeyValuePair<DateTime, double>>;
                             double ratio1 = (double)Standard.DistoErrorRatio;
@@ -362,7 +363,7 @@ namespace Aquarel_plus.ViewModels
                         bool deseqCurve = false;
                         for (int i = 0; i < 10; i++)
                         {
-                            if ((ParamGraph.ValueList[i] == (int)OtherInfoGraph.deseqCurV || ParamGraph.ValueList[i] == (int)OtherInfoGraph.deseqCurI)
+                            if ((ParamGraph.ValueList[i] == (int)OtherInfoGraph.DeseqInv || ParamGraph.ValueList[i] == (int)OtherInfoGraph.DeseqHomo)
                                 && ParamGraph.TypeList[i] == (int)Phases.other && ParamGraph.ActiveList[i])
                             {
                                 deseqCurve = true;
@@ -479,13 +480,13 @@ namespace Aquarel_plus.ViewModels
 
             // The default layout shows the voltage of the three phases in red, green and blue.
             this.ParamGraph.ActiveList[0] = true;
-            this.ParamGraph.TypeList[0] = (int)Phases.phase1; this.ParamGraph.ValueList[0] = (int)FrameInfoGraph.volt; this.ParamGraph.ColorList[0] = Color.FromRgb(237, 28, 36);
+            this.ParamGraph.TypeList[0] = (int)Phases.A; this.ParamGraph.ValueList[0] = (int)FrameInfoGraph.AvgVoltage; this.ParamGraph.ColorList[0] = Color.FromRgb(237, 28, 36);
 
             this.ParamGraph.ActiveList[1] = true;
-            this.ParamGraph.TypeList[1] = (int)Phases.phase2; this.ParamGraph.ValueList[1] = (int)FrameInfoGraph.volt; this.ParamGraph.ColorList[1] = Color.FromRgb(34, 177, 76);
+            this.ParamGraph.TypeList[1] = (int)Phases.B; this.ParamGraph.ValueList[1] = (int)FrameInfoGraph.AvgVoltage; this.ParamGraph.ColorList[1] = Color.FromRgb(34, 177, 76);
 
             this.ParamGraph.ActiveList[2] = true;
-            this.ParamGraph.TypeList[2] = (int)Phases.phase3; this.ParamGraph.ValueList[2] = (int)FrameInfoGraph.volt; this.ParamGraph.ColorList[2] = Color.FromRgb(63, 72, 204);
+            this.ParamGraph.TypeList[2] = (int)Phases.C; this.ParamGraph.ValueList[2] = (int)FrameInfoGraph.AvgVoltage; this.ParamGraph.ColorList[2] = Color.FromRgb(63, 72, 204);
 
             // Slots 3 to 9 remain inactive, with type and value 0 and a black color, until the
             // user sets them.

@@ -3,11 +3,11 @@ using Aquarel_plus.Documents;
 using Aquarel_plus.Pages;
 using LiveCharts;
 using LiveCharts.Configurations;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes.Charts;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
-using Xceed.Wpf.Toolkit;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes.Charts;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
+using System;
 using System.Collections.Generic;
 using System.Web.Script.Serialization;
 using System.Windows;
@@ -18,10 +18,14 @@ namespace Aquarel_plus.ViewModels
     {
         /// <summary>
         /// Groups one loaded recording with the event lists and value containers built from it,
-        /// each kept alongside a filtered copy for display.
+        /// each kept alongside a filtered copy for display. It is also a row of the data table: a
+        /// Date and the Values under their binding names.
         /// </summary>
-        public struct DataEntry
+        public class DataEntry
         {
+            public DateTime Date { get; set; }
+            public Dictionary<string, decimal> Values { get; set; } = new Dictionary<string, decimal>();
+
             public List<VisualTCFMEventDoc> TCFMEvents { get; set; }
 
             public List<VisualVoltageEventDoc> Evts { get; set; }

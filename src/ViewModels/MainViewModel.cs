@@ -1,10 +1,10 @@
 using Aquarel_plus.Documents;
 using System;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.DocumentObjectModel.Shapes.Charts;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel.Shapes.Charts;
 using System.Collections.Generic;
-using MigraDoc.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Shapes;
 
 namespace Aquarel_plus.ViewModels
 {
@@ -118,7 +118,7 @@ namespace Aquarel_plus.ViewModels
             paragraph.AddLineBreak();
             paragraph.AddText(string.Format("\tVersion logicielle :\t0x{0:X8}", Data.Header.SWVersion));
             paragraph.AddLineBreak();
-            paragraph.AddText("\tNuméro de série :\t" + Data.Header.EvdatroSerial);
+            paragraph.AddText("\tNuméro de série :\t" + Data.Header.ScleSerial);
             paragraph.AddLineBreak();
             paragraph.AddLineBreak();
             
@@ -410,7 +410,7 @@ namespace Aquarel_plus.ViewModels
                 // outside the list.
                 if (startIndex != -1 && endIndex != -1)
                 {
-                    for (int i = startIndex; i < endIndex; i++)
+                    for (int i = startIndex; i <= endIndex; i++)
                     {
                         // Dividing by 100 converts hundredths of a volt to volts, in floating
                         // point so the trace keeps its decimals.
@@ -477,7 +477,7 @@ namespace Aquarel_plus.ViewModels
             // chart is still drawn with its full axis.
             if (startIndex != -1 && endIndex != -1)
             {
-                for (int i = startIndex; i < endIndex; i++)
+                for (int i = startIndex; i <= endIndex; i++)
                 {
                     FrameDoc frame = frameList[i];
 

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Aquarel_plus
+{
+    public partial class App : Application
+    {
+    }
+}
