@@ -139,6 +139,7 @@ namespace Aquarel_plus.ViewModels
         public void InitCampagne()
         {
             SelectedFrameTypeCommon = FrameType.Avg10min;
+            OnPropertyChanged("SelectedFrameTypeCommon");
             ListTCFM = new List<VisualTCFMEventDoc>();
 
             ParamConform = new ParamConformDoc();
