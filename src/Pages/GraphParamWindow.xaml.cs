@@ -47,7 +47,7 @@ namespace Aquarel_plus.Pages
                 colors[i] = new TextBox { Margin = new Thickness(4) };
                 colors[i].LostFocus += (s, e) => ChangeColor(slot);
 
-                Rows.RowDefinitions.Add(new RowDefinition());
+                Rows.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                 Control[] row = { actives[i], types[i], values[i], colors[i] };
                 for (int c = 0; c < row.Length; c++)
                 {
@@ -56,7 +56,7 @@ namespace Aquarel_plus.Pages
                     Rows.Children.Add(row[c]);
                 }
             }
-            Rows.RowDefinitions.Add(new RowDefinition());
+            Rows.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             ThresholdBox.Click += (s, e) => context.ParamGraph.IsThresholdActive = ThresholdBox.IsChecked == true;
 
             context.PropertyChanged += (s, e) =>
