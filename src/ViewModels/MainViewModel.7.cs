@@ -78,7 +78,11 @@ namespace Aquarel_plus.ViewModels
             try
             {
                 Document doc = new Document();
-                doc.AddSection();
+                // The sections are laid out 20 cm wide: A4 with margins of 0.5 cm, which the
+                // sections that the builders add carry over.
+                PageSetup setup = doc.AddSection().PageSetup;
+                setup.PageFormat = PageFormat.A4;
+                setup.LeftMargin = setup.RightMargin = Unit.FromCentimeter(0.5);
                 BuildFirstPage(doc, StartDateConform, EndDateConform);
 
                 Action<Document, DateTime, DateTime>[] pages = { BuildVoltageSection, BuildFrequencySection,
