@@ -123,11 +123,9 @@ namespace Aquarel_plus.Documents
             Array.Copy(BitConverter.GetBytes((UInt16)array.Length + 4), 0, array, 5, 2);
 
             bw.Write(array);
-            SHA256 mySHA256 = SHA256Managed.Create();
-            byte[] crcArray = mySHA256.ComputeHash(array);
-            // Only the first 4 bytes of the hash are written, so the trailer has the same 4-byte
-            // width the reader expects.
-            bw.Write(crcArray, 0, 4);
+            // The trailer is the CRC-32 of the record that FromStream checks.
+            Utils.InitCRC32();
+            bw.Write(Utils.INDEP_LIBx_CalculCRC32_2(array, (UInt16)array.Length, 0));
         }
     }
 
@@ -709,9 +707,8 @@ namespace Aquarel_plus.Documents
 
             bw2.Write(Type);
             bw2.Write((UInt16)0);
-            // Date is written as held, so it is the start time and not the time FromStream read
-            // before its shift.
-            Utils.WriteDateTime(Date, bw2);
+            // Date holds the start time, and the record holds the end that FromStream shifts back.
+            Utils.WriteDateTime(Date.AddMilliseconds(Duration), bw2);
             bw2.Write(WorstVoltage);
             bw2.Write(Duration);
 
@@ -721,9 +718,8 @@ namespace Aquarel_plus.Documents
             Array.Copy(BitConverter.GetBytes((UInt16)array.Length + 4), 0, array, 1, 2);
 
             bw.Write(array);
-            SHA256 mySHA256 = SHA256Managed.Create();
-            byte[] crcArray = mySHA256.ComputeHash(array);
-            bw.Write(crcArray, 0, 4);
+            Utils.InitCRC32();
+            bw.Write(Utils.INDEP_LIBx_CalculCRC32_2(array, (UInt16)array.Length, 0));
             return;
         }
     }

@@ -157,11 +157,8 @@ namespace Aquarel_plus.Documents
             bw.Write(b);
 
             // le crc
-            var sha = SHA256.Create();
-            byte[] crc = sha.ComputeHash(b);
-            // The trailing 4 bytes come from SHA256, not from the CRC32 that FromStream checks, so
-            // a record written here gets IsCRCValid false when read back.
-            bw.Write(crc, 0, 4);
+            Utils.InitCRC32();
+            bw.Write(Utils.INDEP_LIBx_CalculCRC32_2(b, (ushort)b.Length, 0));
         }
 
         public PhaseFrameDoc GetPhase(Phases phase)

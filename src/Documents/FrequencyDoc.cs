@@ -56,8 +56,7 @@ namespace Aquarel_plus.Documents
         }
 
         /// <summary>
-        /// Writes type 15 whatever was read. As in FrameDoc, the trailing 4 bytes come from SHA256,
-        /// not CRC32, so IsCRCValid fails on read-back.
+        /// Writes type 15 whatever was read, and the CRC32 that FromStream checks.
         /// </summary>
         public void ToStream(BinaryWriter bw)
         {
@@ -79,9 +78,8 @@ namespace Aquarel_plus.Documents
             bw.Write(b);
 
             // le crc
-            var sha = SHA256.Create();
-            byte[] crc = sha.ComputeHash(b);
-            bw.Write(crc, 0, 4);
+            Utils.InitCRC32();
+            bw.Write(Utils.INDEP_LIBx_CalculCRC32_2(b, (ushort)b.Length, 0));
         }
     }
 }
