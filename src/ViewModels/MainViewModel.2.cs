@@ -56,8 +56,7 @@ namespace Aquarel_plus.ViewModels
 
             // Both bounds are inclusive positions in Frequencies, which is assumed sorted by date.
             // FindIndex returns -1 when nothing matches, and the -1 checks below guard that case.
-            // count can then be wrong, but only the reference lines use it when no data is
-            // plotted.
+            // count can then be wrong, but the line chart is then left without series.
             int startIndex = Data.Frequencies.FindIndex(item => item.Key >= startDate);
             int endIndex = Data.Frequencies.FindLastIndex(item => item.Key <= endDate);
             int count = endIndex - startIndex + 1;
@@ -141,6 +140,9 @@ namespace Aquarel_plus.ViewModels
                 series.LineFormat.DashStyle = DashStyle.Solid;
                 series.LineFormat.Color = pairs[j].Value;
             }
+            // A line needs two points: with fewer samples in the window, the chart has no data.
+            if (count < 2 || startIndex == -1)
+                chart.SeriesCollection.Clear();
 
             // add distribution
             Paragraph para2 = section.AddParagraph();
@@ -409,8 +411,10 @@ namespace Aquarel_plus.ViewModels
             // Rank of the harmonic percentile: the ceiling of count × HarmErrorRatio / 100, minus
             // one, picks the value that HarmErrorRatio percent of the sorted samples stay at or
             // below. Example: 1008 frames with a ratio of 95 gives ceiling(957.6) - 1 = 957. With
-            // no frame in range, count is zero or less, and the index lookups below fail.
+            // no frame in range, count is zero or less and the rank negative: the values stay
+            // blank and each order is non-conform, as on the first page.
             int index = (int)Decimal.Ceiling((decimal)count * Standard.HarmErrorRatio / 100) - 1;
+            Func<List<decimal>, decimal?> valueAt = list => index >= 0 ? list[index] / 100 : (decimal?)null;
             for (int p = 0; p < 3; p++)
             {
                 // create title
@@ -466,12 +470,12 @@ namespace Aquarel_plus.ViewModels
                     // Stored harmonic values are divided by 100 to reach the percent unit of the
                     // limits. A sample exactly equal to its limit is reported as non-conform,
                     // because the check is strictly less than.
-                    row.Cells[2].AddParagraph($"{harm[p * 24 + i * 2 + 1][index] / 100:f2}%");
-                    AddConformityText(row.Cells[3].AddParagraph(), harm[p * 24 + i * 2 + 1][index] / 100 < limits[i * 2 + 1]);
+                    row.Cells[2].AddParagraph($"{valueAt(harm[p * 24 + i * 2 + 1]):0.00'%'}");
+                    AddConformityText(row.Cells[3].AddParagraph(), valueAt(harm[p * 24 + i * 2 + 1]) < limits[i * 2 + 1]);
                     row.Cells[4].AddParagraph($"H{(i + 1) * 2}");
                     row.Cells[5].AddParagraph($"{limits[i * 2]}%");
-                    row.Cells[6].AddParagraph($"{harm[p * 24 + i * 2][index] / 100:f2}%");
-                    AddConformityText(row.Cells[7].AddParagraph(), harm[p * 24 + i * 2][index] / 100 < limits[i * 2]);
+                    row.Cells[6].AddParagraph($"{valueAt(harm[p * 24 + i * 2]):0.00'%'}");
+                    AddConformityText(row.Cells[7].AddParagraph(), valueAt(harm[p * 24 + i * 2]) < limits[i * 2]);
                 }
 
                 row = table.AddRow();
@@ -479,15 +483,15 @@ namespace Aquarel_plus.ViewModels
                 row.VerticalAlignment = VerticalAlignment.Center;
                 row.Cells[0].AddParagraph("H25");
                 row.Cells[1].AddParagraph($"{limits[24]}%");
-                row.Cells[2].AddParagraph($"{harm[p * 24 + 23][index] / 100:f2}%");
-                AddConformityText(row.Cells[3].AddParagraph(), harm[p * 24 + 23][index] / 100 < limits[24]);
+                row.Cells[2].AddParagraph($"{valueAt(harm[p * 24 + 23]):0.00'%'}");
+                AddConformityText(row.Cells[3].AddParagraph(), valueAt(harm[p * 24 + 23]) < limits[24]);
 
                 row.Cells[4].AddParagraph($"Distorsion");
                 row.Cells[5].AddParagraph($"{Standard.DistoErrorRatio}%");
                 // Total distortion uses the same percentile rank as the harmonics. It is checked
                 // against DistoErrorRatio, while HarmErrorRatio sets the rank.
-                row.Cells[6].AddParagraph($"{dist[p][index] / 100:f2}%");
-                AddConformityText(row.Cells[7].AddParagraph(), dist[p][index] / 100 < Standard.DistoErrorRatio);
+                row.Cells[6].AddParagraph($"{valueAt(dist[p]):0.00'%'}");
+                AddConformityText(row.Cells[7].AddParagraph(), valueAt(dist[p]) < Standard.DistoErrorRatio);
 
 
                 section.AddParagraph($"(*) {Standard.HarmErrorRatio}% des échantillons inférieurs ou égaux à cette valeur.");

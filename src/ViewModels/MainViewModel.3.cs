@@ -813,7 +813,8 @@ namespace Aquarel_plus.ViewModels
             chart.YAxis.MajorTick = 1;
             chart.YAxis.TickLabels.Format = "0.0\\%";
 
-            if (count > 2)
+            // The line is drawn when more than two frames fall inside the window.
+            if (count > 2 && di != -1)
             {
                 Series series = chart.SeriesCollection.AddSeries();
                 series.MarkerStyle = MarkerStyle.None;

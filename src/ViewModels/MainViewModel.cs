@@ -393,8 +393,8 @@ namespace Aquarel_plus.ViewModels
             Series[] lineSerie = new Series[3];
 
             // The line series are only created when the window holds more than two frames. With
-            // fewer, the chart is still added but has no data.
-            if (length > 2)
+            // fewer, or none after startDate, the chart is still added but has no data.
+            if (length > 2 && startIndex != -1)
             {
                 // Line serie - Voltage measures
                 for (int i = 0; i < 3; i++)
