@@ -25,11 +25,11 @@ namespace Aquarel_plus.Documents
         public bool IsCRCValid { get; set; }
 
         /// <summary>
-        /// Returns 0.1 for any type outside 1 to 7.
+        /// Returns 1 for any type outside 1 to 7.
         /// </summary>
         public static decimal TimeFactorFromType(byte type)
         {
-            decimal factor = new decimal(10, 0, 0, false, 1);
+            decimal factor = 1.0M;
             switch (type)
             {
                 case 1:
@@ -125,9 +125,9 @@ namespace Aquarel_plus.Documents
             OtherValues.ReactiveEnergyTri = (PhaseA.ReactiveEnergy + PhaseB.ReactiveEnergy + PhaseC.ReactiveEnergy);
             // Skips CosPhiTri when the total apparent power is zero, which would be a division by
             // zero; the previous value stays.
-            if (OtherValues.ApparentPowerTri != new decimal(0, 0, 0, false, 1))
+            if (OtherValues.ApparentPowerTri != 0)
             {
-                OtherValues.CosPhiTri = (decimal)OtherValues.RealPowerTri / (decimal)OtherValues.ApparentPowerTri;
+                OtherValues.CosPhiTri = (decimal)OtherValues.RealPowerTri / OtherValues.ApparentPowerTri;
                 OtherValues.CosPhiTri = decimal.Round(OtherValues.CosPhiTri, 2);
             }
         }

@@ -17,47 +17,45 @@ namespace Aquarel_plus.Documents
         public ushort DeseqInv { get; set; }
 
         /// <summary>
-        /// Returns 0.1 for an info value not handled here.
+        /// Returns 0 for an info value not handled here.
         /// </summary>
         public decimal GetInfoGraph(OtherInfoGraph info)
         {
-            decimal ret = new decimal(0, 0, 0, false, 0x01);
+            decimal ret = 0.0M;
             switch (info)
             {
                 case OtherInfoGraph.Frequency:
-                    // The stored value is divided by 1000 (10000 at scale 1), so 50012 displays as
-                    // 50.012.
-                    ret = (decimal)Frequency / new decimal(10000, 0, 0, false, 0x01);
+                    // The stored value is divided by 1000, so 50012 displays as 50.012.
+                    ret = Frequency / 1000.0M;
                     break;
                 case OtherInfoGraph.ApparentPowerTri:
-                    // Powers and energies are divided by 10 (100 at scale 1): 1234 displays as
-                    // 123.4.
-                    ret = (decimal)ApparentPowerTri / new decimal(100, 0, 0, false, 0x01);
+                    // Powers and energies are divided by 10: 1234 displays as 123.4.
+                    ret = ApparentPowerTri / 10.0M;
                     break;
                 case OtherInfoGraph.RealPowerTri:
-                    ret = (decimal)RealPowerTri / new decimal(100, 0, 0, false, 0x01);
+                    ret = RealPowerTri / 10.0M;
                     break;
                 case OtherInfoGraph.ReactivePowerTri:
-                    ret = (decimal)ReactivePowerTri / new decimal(100, 0, 0, false, 0x01);
+                    ret = ReactivePowerTri / 10.0M;
                     break;
                 case OtherInfoGraph.ApparentEnergyTri:
-                    ret = (decimal)ApparentEnergyTri / new decimal(100, 0, 0, false, 0x01);
+                    ret = ApparentEnergyTri / 10.0M;
                     break;
                 case OtherInfoGraph.RealEnergyTri:
-                    ret = (decimal)RealEnergyTri / new decimal(100, 0, 0, false, 0x01);
+                    ret = RealEnergyTri / 10.0M;
                     break;
                 case OtherInfoGraph.ReactiveEnergyTri:
-                    ret = (decimal)ReactiveEnergyTri / new decimal(100, 0, 0, false, 0x01);
+                    ret = ReactiveEnergyTri / 10.0M;
                     break;
                 case OtherInfoGraph.CosPhiTri:
                     ret = CosPhiTri;
                     break;
                 case OtherInfoGraph.DeseqHomo:
-                    // Unbalance values are divided by 100 (1000 at scale 1): 250 displays as 2.5.
-                    ret = (decimal)DeseqHomo / new decimal(1000, 0, 0, false, 0x01);
+                    // Unbalance values are divided by 100: 250 displays as 2.5.
+                    ret = DeseqHomo / 100.0M;
                     break;
                 case OtherInfoGraph.DeseqInv:
-                    ret = (decimal)DeseqInv / new decimal(1000, 0, 0, false, 0x01);
+                    ret = DeseqInv / 100.0M;
                     break;
             }
             return ret;

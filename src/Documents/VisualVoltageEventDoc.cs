@@ -24,7 +24,7 @@ namespace Aquarel_plus.Documents
         {
             return new VisualVoltageEventDoc
             {
-                WorstVoltage = (decimal)evt.WorstVoltage / new decimal(100),
+                WorstVoltage = evt.WorstVoltage / 100M,
                 Duration = evt.Duration,
                 Date = evt.Date,
                 Phase = (evt.Type & 0xF0) >> 4,
