@@ -25,7 +25,7 @@ namespace Aquarel_plus.Documents
         public string Name { get; set; }
 
         /// <summary>
-        /// Returns null when fewer than four Avg2h frames (type 1) were read, so callers must
+        /// Returns null when fewer than four Avg30s frames (type 1) were read, so callers must
         /// handle a null document.
         /// </summary>
         public static DataDoc FromStream(BinaryReader br)
@@ -184,7 +184,7 @@ namespace Aquarel_plus.Documents
             // Events whose duration equals int.MaxValue or more are dropped.
             ddoc.Events = ddoc.Events.Where(e => e.Duration < int.MaxValue).ToList();
 
-            //Remove first avg2h
+            //Remove first frames
             foreach (List<FrameDoc> l in ddoc.FramesByType)
             {
                 if (l.Count > 0)
@@ -214,26 +214,24 @@ namespace Aquarel_plus.Documents
             }
 
             // Suppresion des evenements hors plage
-            DateTime lastAvg2hFrame = ddoc.FramesByType[0].ElementAt(ddoc.FramesByType[0].Count - 1).Date;
-            // Assumes events are in date order: only trailing events after the last Avg2h frame
+            DateTime lastAvg30sFrame = ddoc.FramesByType[0].ElementAt(ddoc.FramesByType[0].Count - 1).Date;
+            // Assumes events are in date order: only trailing events after the last Avg30s frame
             // are removed.
-            while (ddoc.Events.Count > 0 && ddoc.Events.ElementAt(ddoc.Events.Count - 1).Date > lastAvg2hFrame)
+            while (ddoc.Events.Count > 0 && ddoc.Events.ElementAt(ddoc.Events.Count - 1).Date > lastAvg30sFrame)
                 ddoc.Events.RemoveAt(ddoc.Events.Count - 1);
 
             // Compute Frequency from Freqs
-            TimeSpan OffsetFreq = TimeSpan.FromSeconds(5) - Utils.SpanFromFrameType(FrameType.Avg30s);
             int currentIndex = 0;
             int sum = 0;
 
-            // Each Avg2h frame takes the mean of the next three samples, in file order. Sample
-            // dates and freqDateMax are not checked, so this only works if the trims above keep
-            // the two lists aligned. Frames left over when samples run out keep frequency 0.
+            // Each Avg30s frame takes the mean of the next three samples, in file order. Sample
+            // dates are not checked, so this only works if the trims above keep the two lists
+            // aligned. Frames left over when samples run out keep frequency 0.
             foreach (FrameDoc f in ddoc.FramesByType[0])
             {
-                DateTime freqDateMax = f.Date.Add(OffsetFreq);
                 if (currentIndex + 2 >= ddoc.Frequencies.Count)
                     break;
-                sum = (int)ddoc.Frequencies[currentIndex].Value;
+                sum = ddoc.Frequencies[currentIndex].Value;
                 sum += ddoc.Frequencies[currentIndex + 1].Value;
                 sum += ddoc.Frequencies[currentIndex + 2].Value;
                 int avgFreq = sum / 3;
@@ -243,11 +241,11 @@ namespace Aquarel_plus.Documents
             }
 
             // Compute freqency for type != 1
-            List<FrameDoc> avg2h = ddoc.FramesByType[0];
+            List<FrameDoc> avg30s = ddoc.FramesByType[0];
 
-            // Uses the frequencies already averaged onto the Avg2h frames, so the loop above must
+            // Uses the frequencies already averaged onto the Avg30s frames, so the loop above must
             // run first.
-            for (FrameType ft = FrameType.Avg1min; (int)ft <= 7; ++ft)
+            for (FrameType ft = FrameType.Avg1min; ft <= FrameType.Avg60min; ++ft)
             {
                 List<FrameDoc> currFrames = ddoc.FramesByType[(int)ft - 1];
                 if (currFrames.Count == 0)
@@ -255,9 +253,9 @@ namespace Aquarel_plus.Documents
 
                 currentIndex = 0;
 
-                // Counts the Avg2h frames dated no later than 15 s after the first frame of this
+                // Counts the Avg30s frames dated no later than 15 s after the first frame of this
                 // type. The first frame gets their mean.
-                while (currentIndex < avg2h.Count && (currFrames[0].Date - avg2h[currentIndex].Date).TotalSeconds > -15)
+                while (currentIndex < avg30s.Count && (currFrames[0].Date - avg30s[currentIndex].Date).TotalSeconds > -15)
                     ++currentIndex;
 
                 if (currentIndex == 0)
@@ -266,12 +264,12 @@ namespace Aquarel_plus.Documents
                 sum = 0;
                 for (int i = 0; i < currentIndex; ++i)
                 {
-                    sum += avg2h[i].OtherValues.Frequency;
+                    sum += avg30s[i].OtherValues.Frequency;
                 }
 
                 currFrames[0].OtherValues.Frequency = (ushort)(sum / currentIndex);
 
-                // Each later frame averages freqCount consecutive Avg2h frames, moving on by
+                // Each later frame averages freqCount consecutive Avg30s frames, moving on by
                 // freqCount each step. currentIndex is moved back so that frame 1 starts right
                 // after the frames used by frame 0.
                 int freqCount = Utils.FreqCounFromFrameType(ft) / 3;
@@ -280,15 +278,15 @@ namespace Aquarel_plus.Documents
                 for (int i = 1; i < currFrames.Count; ++i)
                 {
                     int start = i * freqCount + currentIndex;
-                    // Stops as soon as a window would run past the Avg2h list. The remaining
+                    // Stops as soon as a window would run past the Avg30s list. The remaining
                     // frames keep frequency 0.
-                    if (freqCount <= 0 || start < 0 || start + freqCount > avg2h.Count)
+                    if (freqCount <= 0 || start < 0 || start + freqCount > avg30s.Count)
                         break;
 
                     sum = 0;
                     for (int j = 0; j < freqCount; ++j)
                     {
-                        sum += avg2h[i * freqCount + j + currentIndex].OtherValues.Frequency;
+                        sum += avg30s[i * freqCount + j + currentIndex].OtherValues.Frequency;
                     }
 
                     currFrames[i].OtherValues.Frequency = (ushort)(sum / freqCount);
@@ -296,25 +294,25 @@ namespace Aquarel_plus.Documents
             }
 
             // Compute frames containing interruption
-            List<KeyValuePair<DateTime, DateTime>> interVEs =
+            List<KeyValuePair<DateTime, DateTime>> interruptions =
                 Utils.Get3OverlappingEvents(ddoc.Events.Where(
                     e => (e.Type & 0x0F) == 6).Select(
                     e => new KeyValuePair<DateTime, uint>(e.Date, e.Duration)).ToList());
 
-            if (interVEs.Count > 0)
+            if (interruptions.Count > 0)
             {
                 foreach (List<FrameDoc> listFD in ddoc.FramesByType)
                 {
                     foreach (FrameDoc fd in listFD)
                     {
-                        DateTime evtDate = fd.Date;
+                        DateTime frameEnd = fd.Date;
                         // Frame dates mark the end of their period, so subtracting the period
                         // gives the start.
-                        DateTime evtDateMax = evtDate.Add(-Utils.SpanFromFrameType((FrameType)fd.Type));
+                        DateTime frameStart = frameEnd.Add(-Utils.SpanFromFrameType((FrameType)fd.Type));
 
-                        foreach (var keypair in interVEs)
+                        foreach (var keypair in interruptions)
                         {
-                            if (keypair.Key < evtDate && keypair.Value > evtDateMax)
+                            if (keypair.Key < frameEnd && keypair.Value > frameStart)
                             {
                                 fd.ContainsInterruption = true;
                                 break;
