@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Security.Cryptography;
 using System.IO;
 using System.Windows;
 using Aquarel_plus;
@@ -669,7 +668,7 @@ namespace Aquarel_plus.Documents
         /// </summary>
         public static VoltageEventDoc FromStream(BinaryReader br)
         {
-            VoltageEventDoc footer = new VoltageEventDoc();
+            VoltageEventDoc evt = new VoltageEventDoc();
 
             byte type = br.ReadByte();
             UInt16 size16 = br.ReadUInt16();
@@ -682,22 +681,22 @@ namespace Aquarel_plus.Documents
 
             UInt32 CRCRead = br.ReadUInt32();
             // A CRC mismatch is only flagged, and the event is still returned.
-            footer.IsCRCValid = (CRCRead == CRCCalc);
+            evt.IsCRCValid = (CRCRead == CRCCalc);
 
             BinaryReader br2 = new BinaryReader(new MemoryStream(buff));
 
-            footer.Type = br2.ReadByte(); // préambul 1 octet
+            evt.Type = br2.ReadByte(); // préambul 1 octet
             br2.ReadUInt16(); // 2 on saute le UINT16 contenant la taille du type de la structure
-            footer.Date = Utils.ReaderDateTime(br2); //      // date de la trame 6 octets    // Start index:4
-            footer.WorstVoltage = br2.ReadUInt16();
-            footer.Duration = br2.ReadUInt32();
+            evt.Date = Utils.ReaderDateTime(br2); //      // date de la trame 6 octets    // Start index:4
+            evt.WorstVoltage = br2.ReadUInt16();
+            evt.Duration = br2.ReadUInt32();
 
             // The recorded time is shifted back by Duration in milliseconds, so Date holds the
             // start of the event. For example, 12:00:05.000 with a duration of 5000 gives
             // 12:00:00.000.
-            footer.Date = footer.Date.AddMilliseconds(-footer.Duration);
+            evt.Date = evt.Date.AddMilliseconds(-evt.Duration);
 
-            return footer;
+            return evt;
         }
 
         public void ToStream(BinaryWriter bw)
@@ -720,7 +719,6 @@ namespace Aquarel_plus.Documents
             bw.Write(array);
             Utils.InitCRC32();
             bw.Write(Utils.INDEP_LIBx_CalculCRC32_2(array, (UInt16)array.Length, 0));
-            return;
         }
     }
 
