@@ -26,7 +26,7 @@ namespace Aquarel_plus.ViewModels
             // All series in the collection share this mapper, so every Values list must hold
             // KeyValuePair<DateTime, double>.
             CartesianMapper<KeyValuePair<DateTime, double>> mapper = Mappers.Xy<KeyValuePair<DateTime, double>>()
-                .X(p => (double)p.Key.Ticks / (double)TimeSpan.TicksPerSecond)
+                .X(p => (double)p.Key.Ticks / TimeSpan.TicksPerSecond)
                 .Y(p => p.Value);
 
             this.SeriesGraph = new SeriesCollection(mapper);
@@ -144,7 +144,7 @@ namespace Aquarel_plus.ViewModels
                 DateTime timeEnd = EndDateCommon.AddHours(EndTimeCommon.Hour).AddMinutes(EndTimeCommon.Minute);
                 int indexStart = FindFirstIndex(documents, timeStart);
                 int indexEnd = FindLastIndex(documents, timeEnd);
-                bool[] axiss = new bool[AxisNames.Count];
+                bool[] usedAxes = new bool[AxisNames.Count];
 
                 // If no frame falls inside the range, nothing is plotted and all series and axes
                 // stay hidden.
@@ -161,7 +161,7 @@ namespace Aquarel_plus.ViewModels
                         LineSeries currSeries = (LineSeries)SeriesGraph[index];
                         if (ParamGraph.ActiveList[index])
                         {
-                            int type = ParamGraph.ValueList[index];
+                            int valueIndex = ParamGraph.ValueList[index];
                             string strInfo = FrameInfoList[ParamGraph.ValueList[index]];
                             string unitName = FrameUnitList[ParamGraph.ValueList[index]];
 
@@ -172,7 +172,7 @@ namespace Aquarel_plus.ViewModels
                                 // "Other" values are indexed after the frame values in
                                 // FrameAxisIdxList. The offset keeps the two value lists from
                                 // sharing axis entries.
-                                type += Utils.FrameInfoGraphEnumLength;
+                                valueIndex += Utils.FrameInfoGraphEnumLength;
                             }
 
                             currSeries.Stroke = new SolidColorBrush(ParamGraph.ColorList[index]);
@@ -187,11 +187,11 @@ namespace Aquarel_plus.ViewModels
                                     return e.Y.ToString() + " " + unitName;
                                 };
 
-                            // axiss records which Y axes carry data. It decides both which
+                            // usedAxes records which Y axes carry data. It decides both which
                             // threshold groups are drawn and which axes are shown at the end.
-                            int axis = FrameAxisIdxList[type];
+                            int axis = FrameAxisIdxList[valueIndex];
                             currSeries.ScalesYAt = axis;
-                            axiss[axis] = true;
+                            usedAxes[axis] = true;
 
                             ScrapObjectList.Clear();
                             for (int i = indexStart; i <= indexEnd; i++)
@@ -219,7 +219,7 @@ namespace Aquarel_plus.ViewModels
                                 currSeries.PointGeometry = DefaultGeometries.Square;
                             }
 
-                            ((currSeries.Values as GearedValues<KeyValuePair<DateTime, double>>)).AddRange(ScrapObjectList);
+                            (currSeries.Values as GearedValues<KeyValuePair<DateTime, double>>).AddRange(ScrapObjectList);
                         }
                     }
 
@@ -228,7 +228,7 @@ namespace Aquarel_plus.ViewModels
                         // Voltage limits are drawn only when some curve uses axis 0. Series 10 to
                         // 13 never set ScalesYAt, so they stay on axis 0 along with the voltage
                         // curves.
-                        if (axiss[0])
+                        if (usedAxes[0])
                         {
                             LineSeries serieThreshold1 = (LineSeries)SeriesGraph[10];
                             serieThreshold1.Stroke = new SolidColorBrush(Color.FromRgb(255, 0, 0));
@@ -239,11 +239,11 @@ namespace Aquarel_plus.ViewModels
                             var valuesThreshold1 = serieThreshold1.Values as GearedValues<KeyValuePair<DateTime, double>>;
                             // The limit is the nominal value shifted by a percentage. For example,
                             // a nominal 230 with a ratio of -10 gives 230 * 90 / 100 = 207.
-                            double ratio1 = (double)(Standard.Voltage * (100 + Standard.VoltageLowRatio1)) / 100;
+                            double limit1 = (double)(Standard.Voltage * (100 + Standard.VoltageLowRatio1)) / 100;
                             // Each threshold is a horizontal segment spanning from the first to
                             // the last plotted frame.
-                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(firstDateTime, ratio1));
-                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(lastDateTime, ratio1));
+                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(firstDateTime, limit1));
+                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(lastDateTime, limit1));
 
                             LineSeries serieThreshold2 = (LineSeries)SeriesGraph[11];
                             serieThreshold2.Stroke = new SolidColorBrush(Color.FromRgb(255, 0, 0));
@@ -252,9 +252,9 @@ namespace Aquarel_plus.ViewModels
                             serieThreshold2.Values.Clear();
                             serieThreshold2.StrokeDashArray = new DoubleCollection() { 2 };
                             var valuesThreshold2 = serieThreshold2.Values as GearedValues<KeyValuePair<DateTime, double>>;
-                            ratio1 = (double)(Standard.Voltage * (100 + Standard.VoltageHighRatio1)) / 100;
-                            valuesThreshold2.Add(new KeyValuePair<DateTime, double>(firstDateTime, ratio1));
-                            valuesThreshold2.Add(new KeyValuePair<DateTime, double>(lastDateTime, ratio1));
+                            limit1 = (double)(Standard.Voltage * (100 + Standard.VoltageHighRatio1)) / 100;
+                            valuesThreshold2.Add(new KeyValuePair<DateTime, double>(firstDateTime, limit1));
+                            valuesThreshold2.Add(new KeyValuePair<DateTime, double>(lastDateTime, limit1));
 
                             LineSeries serieThreshold3 = (LineSeries)SeriesGraph[12];
                             serieThreshold3.Stroke = new SolidColorBrush(Color.FromRgb(0, 255, 0));
@@ -263,9 +263,9 @@ namespace Aquarel_plus.ViewModels
                             serieThreshold3.Values.Clear();
                             serieThreshold3.StrokeDashArray = new DoubleCollection() { 4 };
                             var valuesThreshold3 = serieThreshold3.Values as GearedValues<KeyValuePair<DateTime, double>>;
-                            double ratio2 = (double)(Standard.Voltage * (100 + Standard.VoltageLowRatio2)) / 100;
-                            valuesThreshold3.Add(new KeyValuePair<DateTime, double>(firstDateTime, ratio2));
-                            valuesThreshold3.Add(new KeyValuePair<DateTime, double>(lastDateTime, ratio2));
+                            double limit2 = (double)(Standard.Voltage * (100 + Standard.VoltageLowRatio2)) / 100;
+                            valuesThreshold3.Add(new KeyValuePair<DateTime, double>(firstDateTime, limit2));
+                            valuesThreshold3.Add(new KeyValuePair<DateTime, double>(lastDateTime, limit2));
 
                             LineSeries serieThreshold4 = (LineSeries)SeriesGraph[13];
                             serieThreshold4.Stroke = new SolidColorBrush(Color.FromRgb(0, 255, 0));
@@ -274,9 +274,9 @@ namespace Aquarel_plus.ViewModels
                             serieThreshold4.Values.Clear();
                             serieThreshold4.StrokeDashArray = new DoubleCollection() { 4 };
                             var valuesThreshold4 = serieThreshold4.Values as GearedValues<KeyValuePair<DateTime, double>>;
-                            ratio2 = (double)(Standard.Voltage * (100 + Standard.VoltageHighRatio2)) / 100;
-                            valuesThreshold4.Add(new KeyValuePair<DateTime, double>(firstDateTime, ratio2));
-                            valuesThreshold4.Add(new KeyValuePair<DateTime, double>(lastDateTime, ratio2));
+                            limit2 = (double)(Standard.Voltage * (100 + Standard.VoltageHighRatio2)) / 100;
+                            valuesThreshold4.Add(new KeyValuePair<DateTime, double>(firstDateTime, limit2));
+                            valuesThreshold4.Add(new KeyValuePair<DateTime, double>(lastDateTime, limit2));
                         }
 
                         // The THD limit is shown if any active slot selects THDVoltage, and it
@@ -299,15 +299,15 @@ namespace Aquarel_plus.ViewModels
                             serieThreshold1.ScalesYAt = FrameAxisIdxList[(int)FrameInfoGraph.THDVoltage];
                             serieThreshold1.StrokeDashArray = new DoubleCollection() { 2 };
                             var valuesThreshold1 = serieThreshold1.Values as GearedValues<KeyValuePair<DateTime, double>>;
-                            double ratio1 = (double)Standard.DistoErrorRatio;
-                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(firstDateTime, ratio1));
-                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(lastDateTime, ratio1));
+                            double limit1 = (double)Standard.DistoErrorRatio;
+                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(firstDateTime, limit1));
+                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(lastDateTime, limit1));
                         }
 
                         // Axis 11 is the frequency axis, so the frequency limits are shown only
                         // when a plotted curve uses it. For example, a nominal 50 with a ratio of
                         // 1 gives 50 * 101 / 100 = 50.5.
-                        if (axiss[11])
+                        if (usedAxes[11])
                         {
                             LineSeries serieThreshold1 = (LineSeries)SeriesGraph[15];
                             serieThreshold1.Stroke = new SolidColorBrush(Color.FromRgb(255, 0, 0));
@@ -317,9 +317,9 @@ namespace Aquarel_plus.ViewModels
                             serieThreshold1.StrokeDashArray = new DoubleCollection() { 2 };
                             serieThreshold1.ScalesYAt = 11;
                             var valuesThreshold1 = serieThreshold1.Values as GearedValues<KeyValuePair<DateTime, double>>;
-                            double ratio1 = (double)(Standard.Frequency * (100 + Standard.FreqLowRatio1)) / 100;
-                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(firstDateTime, ratio1));
-                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(lastDateTime, ratio1));
+                            double limit1 = (double)(Standard.Frequency * (100 + Standard.FreqLowRatio1)) / 100;
+                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(firstDateTime, limit1));
+                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(lastDateTime, limit1));
 
                             LineSeries serieThreshold2 = (LineSeries)SeriesGraph[16];
                             serieThreshold2.Stroke = new SolidColorBrush(Color.FromRgb(255, 0, 0));
@@ -329,9 +329,9 @@ namespace Aquarel_plus.ViewModels
                             serieThreshold2.StrokeDashArray = new DoubleCollection() { 2 };
                             serieThreshold2.ScalesYAt = 11;
                             var valuesThreshold2 = serieThreshold2.Values as GearedValues<KeyValuePair<DateTime, double>>;
-                            ratio1 = (double)(Standard.Frequency * (100 + Standard.FreqHighRatio1)) / 100;
-                            valuesThreshold2.Add(new KeyValuePair<DateTime, double>(firstDateTime, ratio1));
-                            valuesThreshold2.Add(new KeyValuePair<DateTime, double>(lastDateTime, ratio1));
+                            limit1 = (double)(Standard.Frequency * (100 + Standard.FreqHighRatio1)) / 100;
+                            valuesThreshold2.Add(new KeyValuePair<DateTime, double>(firstDateTime, limit1));
+                            valuesThreshold2.Add(new KeyValuePair<DateTime, double>(lastDateTime, limit1));
 
                             LineSeries serieThreshold3 = (LineSeries)SeriesGraph[17];
                             serieThreshold3.Stroke = new SolidColorBrush(Color.FromRgb(0, 255, 0));
@@ -341,9 +341,9 @@ namespace Aquarel_plus.ViewModels
                             serieThreshold3.StrokeDashArray = new DoubleCollection() { 4 };
                             serieThreshold3.ScalesYAt = 11;
                             var valuesThreshold3 = serieThreshold3.Values as GearedValues<KeyValuePair<DateTime, double>>;
-                            double ratio2 = (double)(Standard.Frequency * (100 + Standard.FreqLowRatio2)) / 100;
-                            valuesThreshold3.Add(new KeyValuePair<DateTime, double>(firstDateTime, ratio2));
-                            valuesThreshold3.Add(new KeyValuePair<DateTime, double>(lastDateTime, ratio2));
+                            double limit2 = (double)(Standard.Frequency * (100 + Standard.FreqLowRatio2)) / 100;
+                            valuesThreshold3.Add(new KeyValuePair<DateTime, double>(firstDateTime, limit2));
+                            valuesThreshold3.Add(new KeyValuePair<DateTime, double>(lastDateTime, limit2));
 
                             LineSeries serieThreshold4 = (LineSeries)SeriesGraph[18];
                             serieThreshold4.Stroke = new SolidColorBrush(Color.FromRgb(0, 255, 0));
@@ -353,9 +353,9 @@ namespace Aquarel_plus.ViewModels
                             serieThreshold4.StrokeDashArray = new DoubleCollection() { 4 };
                             serieThreshold4.ScalesYAt = 11;
                             var valuesThreshold4 = serieThreshold4.Values as GearedValues<KeyValuePair<DateTime, double>>;
-                            ratio2 = (double)(Standard.Frequency * (100 + Standard.FreqHighRatio2)) / 100;
-                            valuesThreshold4.Add(new KeyValuePair<DateTime, double>(firstDateTime, ratio2));
-                            valuesThreshold4.Add(new KeyValuePair<DateTime, double>(lastDateTime, ratio2));
+                            limit2 = (double)(Standard.Frequency * (100 + Standard.FreqHighRatio2)) / 100;
+                            valuesThreshold4.Add(new KeyValuePair<DateTime, double>(firstDateTime, limit2));
+                            valuesThreshold4.Add(new KeyValuePair<DateTime, double>(lastDateTime, limit2));
                         }
 
                         // The unbalance limit applies only to "other" slots showing a voltage or
@@ -379,9 +379,9 @@ namespace Aquarel_plus.ViewModels
                             serieThreshold1.StrokeDashArray = new DoubleCollection() { 2 };
                             serieThreshold1.ScalesYAt = 4;
                             var valuesThreshold1 = serieThreshold1.Values as GearedValues<KeyValuePair<DateTime, double>>;
-                            double ratio1 = (double)Standard.DeseqValueRatio;
-                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(firstDateTime, ratio1));
-                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(lastDateTime, ratio1));
+                            double limit1 = (double)Standard.DeseqValueRatio;
+                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(firstDateTime, limit1));
+                            valuesThreshold1.Add(new KeyValuePair<DateTime, double>(lastDateTime, limit1));
                         }
                     }
 
@@ -391,7 +391,7 @@ namespace Aquarel_plus.ViewModels
                     ChartGraph.Update(false, true);
                     for (int i = 0; i < AxisNames.Count; i++)
                     {
-                        if (axiss[i])
+                        if (usedAxes[i])
                         {
                             Axis yAxis = ChartGraph.AxisY[i];
                             yAxis.Visibility = Visibility.Visible;

@@ -66,18 +66,18 @@ namespace Aquarel_plus.ViewModels
             row.VerticalAlignment = VerticalAlignment.Center;
             // Each band is the nominal frequency plus a signed percent. FreqLowRatio1 is negative
             // for a lower bound. Example: 50 Hz with -1 and +1 gives 49.5 to 50.5 Hz.
-            decimal threshold10Under = (Standard.Frequency + Standard.FreqLowRatio1 * Standard.Frequency / 100);
-            decimal threshold10Over = (Standard.Frequency + Standard.FreqHighRatio1 * Standard.Frequency / 100);
-            row.Cells[0].AddParagraph(String.Format("{0}% des mesures entre {1} Hz et {2} Hz", Standard.FreqErrorRatio1, threshold10Under, threshold10Over));
-            AddConformityText(row.Cells[1].AddParagraph(), Conform.CheckFreqThreshold(Data.Frequencies, threshold10Under, threshold10Over, Standard.FreqErrorRatio1, startIndex, endIndex));
+            decimal low1 = (Standard.Frequency + Standard.FreqLowRatio1 * Standard.Frequency / 100);
+            decimal high1 = (Standard.Frequency + Standard.FreqHighRatio1 * Standard.Frequency / 100);
+            row.Cells[0].AddParagraph(String.Format("{0}% des mesures entre {1} Hz et {2} Hz", Standard.FreqErrorRatio1, low1, high1));
+            AddConformityText(row.Cells[1].AddParagraph(), Conform.CheckFreqThreshold(Data.Frequencies, low1, high1, Standard.FreqErrorRatio1, startIndex, endIndex));
 
             row = table.AddRow();
             row.Height = MigraDoc.DocumentObjectModel.Unit.FromCentimeter(0.5);
             row.VerticalAlignment = VerticalAlignment.Center;
-            decimal threshold1Under = (Standard.Frequency + Standard.FreqLowRatio2 * Standard.Frequency / 100);
-            decimal threshold1Over = (Standard.Frequency + Standard.FreqHighRatio2 * Standard.Frequency / 100);
-            row.Cells[0].AddParagraph(String.Format("{0}% des mesures entre {1} Hz et {2} Hz", Standard.FreqErrorRatio2, threshold1Under, threshold1Over));
-            AddConformityText(row.Cells[1].AddParagraph(), Conform.CheckFreqThreshold(Data.Frequencies, threshold1Under, threshold1Over, Standard.FreqErrorRatio2, startIndex, endIndex));
+            decimal low2 = (Standard.Frequency + Standard.FreqLowRatio2 * Standard.Frequency / 100);
+            decimal high2 = (Standard.Frequency + Standard.FreqHighRatio2 * Standard.Frequency / 100);
+            row.Cells[0].AddParagraph(String.Format("{0}% des mesures entre {1} Hz et {2} Hz", Standard.FreqErrorRatio2, low2, high2));
+            AddConformityText(row.Cells[1].AddParagraph(), Conform.CheckFreqThreshold(Data.Frequencies, low2, high2, Standard.FreqErrorRatio2, startIndex, endIndex));
 
             // add graph evolution
             Paragraph para = section.AddParagraph();
@@ -94,8 +94,8 @@ namespace Aquarel_plus.ViewModels
             chart.YAxis.LineFormat.Width = 0.5;
             // The axis spans 5 % beyond the wider of the two bands, rounded outward to whole
             // hertz. Example: bands 46..54 give a range of 43..57.
-            chart.YAxis.MinimumScale = (double)Math.Floor(Math.Min(threshold10Under, threshold1Under) * 0.95m);
-            chart.YAxis.MaximumScale = (double)Math.Ceiling(Math.Max(threshold10Over, threshold1Over) * 1.05m);
+            chart.YAxis.MinimumScale = (double)Math.Floor(Math.Min(low1, low2) * 0.95m);
+            chart.YAxis.MaximumScale = (double)Math.Ceiling(Math.Max(high1, high2) * 1.05m);
             chart.YAxis.MajorTick = 2;
             chart.YAxis.TickLabels.Format = "#0Hz";
             Series series = chart.SeriesCollection.AddSeries();
@@ -124,10 +124,10 @@ namespace Aquarel_plus.ViewModels
 
             KeyValuePair<double, Color>[] pairs = new KeyValuePair<double, Color>[4]
             {
-                new KeyValuePair<double, Color>((double)threshold10Under, Colors.Magenta),
-                new KeyValuePair<double, Color>((double)threshold1Under,  Colors.Red),
-                new KeyValuePair<double, Color>((double)threshold10Over,  Colors.Magenta),
-                new KeyValuePair<double, Color>((double)threshold1Over,   Colors.Red),
+                new KeyValuePair<double, Color>((double)low1, Colors.Magenta),
+                new KeyValuePair<double, Color>((double)low2, Colors.Red),
+                new KeyValuePair<double, Color>((double)high1, Colors.Magenta),
+                new KeyValuePair<double, Color>((double)high2, Colors.Red),
             };
             // Four flat series draw the band limits as horizontal lines. Magenta marks the first
             // band and red the second.
@@ -413,7 +413,7 @@ namespace Aquarel_plus.ViewModels
             // below. Example: 1008 frames with a ratio of 95 gives ceiling(957.6) - 1 = 957. With
             // no frame in range, count is zero or less and the rank negative: the values stay
             // blank and each order is non-conform, as on the first page.
-            int index = (int)Decimal.Ceiling((decimal)count * Standard.HarmErrorRatio / 100) - 1;
+            int index = (int)Decimal.Ceiling(count * Standard.HarmErrorRatio / 100) - 1;
             Func<List<decimal>, decimal?> valueAt = list => index >= 0 ? list[index] / 100 : (decimal?)null;
             for (int p = 0; p < 3; p++)
             {

@@ -414,9 +414,9 @@ namespace Aquarel_plus.ViewModels
                     {
                         // Dividing by 100 converts hundredths of a volt to volts, in floating
                         // point so the trace keeps its decimals.
-                        lineSerie[0].Add((double)frameList[i].PhaseA.AvgVoltage / 100.0);
-                        lineSerie[1].Add((double)frameList[i].PhaseB.AvgVoltage / 100.0);
-                        lineSerie[2].Add((double)frameList[i].PhaseC.AvgVoltage / 100.0);
+                        lineSerie[0].Add(frameList[i].PhaseA.AvgVoltage / 100.0);
+                        lineSerie[1].Add(frameList[i].PhaseB.AvgVoltage / 100.0);
+                        lineSerie[2].Add(frameList[i].PhaseC.AvgVoltage / 100.0);
                         if (length >= 5)
                         {
                             // i is the absolute frame index, so labels land on frames where (i +
